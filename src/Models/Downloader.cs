@@ -43,10 +43,10 @@ namespace Core.Models
             string fileName = String.Empty;
             string dirName = String.Empty;
 
-            if (urlFile.Contains("themes"))
+            if (urlFile.Contains("/themes/"))
             {
-                int index = urlFile.IndexOf("themes/");
-                fileName = urlFile.Substring(index + "themes".Length).Replace("/", "\\");
+                int index = urlFile.IndexOf("/themes/");
+                fileName = urlFile.Substring(index + "/themes".Length).Replace("/", "\\");
                 fileName = Common.Instance.ThemesPath + fileName;
                 if (!IsInsideFolder(fileName, Common.Instance.ThemesPath))
                     throw new ArgumentException("file path is outside the themes folder", "urlFile");
