@@ -69,14 +69,13 @@ namespace Core.Models
                 if (!Directory.Exists(dirName))
                     Directory.CreateDirectory(dirName);
 
-                if (File.Exists(fileName))
-                    File.Delete(fileName);
-
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(urlFile);
-                fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None);
-
                 response = (HttpWebResponse)request.GetResponse();
                 stream = response.GetResponseStream();
+
+                if (File.Exists(fileName))
+                    File.Delete(fileName);
+                fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None);
 
                 int bufferSize = 2048;
                 byte[] buffer = new byte[bufferSize];
@@ -86,18 +85,6 @@ namespace Core.Models
                 {
                     fs.Write(buffer, 0, readCount);
                 }
-                return fileName;
-            }
-            catch (WebException wex)
-            {
-                if (wex.Status == WebExceptionStatus.ProtocolError)
-                {
-                    throw;
-                }
-                return fileName;
-            }
-            catch (Exception)
-            {
                 return fileName;
             }
             finally

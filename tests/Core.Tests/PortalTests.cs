@@ -86,7 +86,8 @@ namespace Core.Tests
         [Fact]
         public void DownloadFileSavesIntoItsFolder()
         {
-            string theme = Downloader.Instance.DownloadFile(Downloader.Instance.UploadFile(this.WriteFile("a.theme", "theme"), this._uploadUrl, "themes"));
+            string themeUrl = Downloader.Instance.UploadFile(this.WriteFile("a.theme", "theme"), this._uploadUrl, "themes");
+            string theme = Downloader.Instance.DownloadFile(themeUrl);
             string category = Downloader.Instance.DownloadFile(Downloader.Instance.UploadFile(this.WriteFile("c.png", "category"), this._uploadUrl, "categories"));
             string installer = Downloader.Instance.DownloadFile(Downloader.Instance.UploadFile(this.WriteFile("setup.exe", "installer"), this._uploadUrl, "installer"));
 
@@ -99,6 +100,9 @@ namespace Core.Tests
 
             Assert.Throws<ArgumentException>(() => Downloader.Instance.DownloadFile(Common.Instance.HomeUri + "themes/../../evil.theme"));
             Assert.Throws<WebException>(() => Downloader.Instance.DownloadFile(Common.Instance.HomeUri + "themes/missing.theme"));
+            // портал недоступен: ошибка доходит до вызывающего, скачанный ранее файл остается
+            Assert.Throws<WebException>(() => Downloader.Instance.DownloadFile(themeUrl.Replace("themes-portal.example", "127.0.0.1:1")));
+            Assert.Equal("theme", File.ReadAllText(theme));
         }
 
         private string WriteFile(string name, string text)
