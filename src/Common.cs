@@ -271,7 +271,7 @@ namespace Core
             }
             catch (Exception)
             {
-                return image;
+                return null;
             }
         }
 
@@ -299,7 +299,7 @@ namespace Core
         /// <param name="fileName">файл</param>
         public string GetMD5HashFromFile(string fileName)
         {
-            FileStream file = new FileStream(fileName, FileMode.Open);
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] retVal = md5.ComputeHash(file);
             file.Close();

@@ -129,7 +129,7 @@ namespace Core.Models
                         if (imageBackground.Contains ("SystemRoot"))
                         {
                             index = imageBackground.IndexOf("\\");
-                            imageBackground = "C:\\Windows" + imageBackground.Substring(index);
+                            imageBackground = Environment.ExpandEnvironmentVariables("%SystemRoot%") + imageBackground.Substring(index);
                         }
                         else // если это устанавливаемая
                         {
@@ -150,7 +150,10 @@ namespace Core.Models
                         imageBackground = imageBackground.Substring(0, index);
                         // отсекаем все что до пути
                         index = imageBackground.IndexOf("Themes\\");
-                        imageBackground = Common.Instance.UserThemesPath + imageBackground.Substring(index + "Themes".Length);
+                        if (index < 0) // путь без папки Themes оставляем как есть
+                            imageBackground = imageBackground.Substring(imageBackground.IndexOf("=") + 1);
+                        else
+                            imageBackground = Common.Instance.UserThemesPath + imageBackground.Substring(index + "Themes".Length);
                     }
                     Theme currentTheme = new Theme(0,
                        /*name*/ tmpName, 
@@ -235,7 +238,7 @@ namespace Core.Models
                             if (imageBackground.Contains("SystemRoot"))
                             {
                                 index = imageBackground.IndexOf("\\");
-                                imageBackground = "C:\\Windows" + imageBackground.Substring(index);
+                                imageBackground = Environment.ExpandEnvironmentVariables("%SystemRoot%") + imageBackground.Substring(index);
                             }
                             else // если это устанавливаемая
                             {
@@ -256,7 +259,10 @@ namespace Core.Models
                             imageBackground = imageBackground.Substring(0, index);
                             // отсекаем все что до пути
                             index = imageBackground.IndexOf("Themes\\");
-                            imageBackground = Common.Instance.UserThemesPath + imageBackground.Substring(index + "Themes".Length);
+                            if (index < 0) // путь без папки Themes оставляем как есть
+                                imageBackground = imageBackground.Substring(imageBackground.IndexOf("=") + 1);
+                            else
+                                imageBackground = Common.Instance.UserThemesPath + imageBackground.Substring(index + "Themes".Length);
                         }
                        
                         Core.BusinessObjects.XmlRpc.Theme tmpTheme = new Core.BusinessObjects.XmlRpc.Theme();

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Core.BusinessObjects.XmlRpc;
 using Core.Models;
@@ -30,6 +31,7 @@ namespace Core.Tests
 
             Assert.Equal(Common.Instance.UserThemesPath + "\\autumn.jpg", OSModel.Instance.GetInstalledTheme(autumn, dir).UrlImage);
 
+            Environment.SetEnvironmentVariable("SystemRoot", "C:\\Windows");
             theme = OSModel.Instance.GetInstalledTheme(aero, dir);
             Assert.Equal("Windows 7", theme.Name);
             Assert.Equal("C:\\Windows\\web\\wallpaper\\img0.jpg", theme.UrlImage);
