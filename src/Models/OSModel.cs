@@ -47,14 +47,12 @@ namespace Core.Models
             List<Theme> list = new List<Theme> ();
             foreach (Theme t in simpleList)
             {
-                Theme tmpTheme = t;
-                list.Add(tmpTheme);
+                list.Add(t);
             }
 
             foreach (Theme t in themes)
             {
-                Theme tmpTheme = t;
-                list.Add(tmpTheme);
+                list.Add(t);
             }
             return list;
         }
