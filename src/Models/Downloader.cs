@@ -19,7 +19,7 @@ namespace Core.Models
         private static Downloader _downloader = null;
 
         /// <summary>
-        /// Моментальник
+        /// Единственный экземпляр
         /// </summary>
         public static Downloader Instance
         {

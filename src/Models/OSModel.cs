@@ -22,7 +22,7 @@ namespace Core.Models
         private static OSModel _osModel = null;
 
         /// <summary>
-        /// Моментальник
+        /// Единственный экземпляр
         /// </summary>
         public static OSModel Instance
         {
@@ -38,7 +38,7 @@ namespace Core.Models
         /// <summary>
         /// Получить установленные темы в ОС
         /// </summary>
-        /// <returns>Список собруденных установленных тем</returns>
+        /// <returns>Список собранных установленных тем</returns>
         public List<Theme> GetInstalledThemes()
         {
             List<Theme> simpleList = GetInstalledThemes(Common.Instance.MicrosoftThemesPath);

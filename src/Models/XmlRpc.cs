@@ -15,7 +15,7 @@ namespace Core.Models
         private static XmlRpc _xmlRpc = null;
 
         /// <summary>
-        /// Моментальник
+        /// Единственный экземпляр
         /// </summary>
         public static XmlRpc Instance
         {
